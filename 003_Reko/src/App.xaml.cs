@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Reko
+{
+    public partial class App : Application
+    {
+    }
+}
