@@ -36,6 +36,9 @@ namespace ComparerVisages
         public MainWindow()
         {
             InitializeComponent();
+            backgroundWorker1.WorkerReportsProgress = true;
+            backgroundWorker1.DoWork += backgroundWorker1_DoWork;
+            backgroundWorker1.ProgressChanged += backgroundWorker1_ProgressChanged;
         }
         /// <summary>
         /// Fonction d'affichage de source et de la cible.
@@ -283,6 +286,7 @@ namespace ComparerVisages
         private void btnReko_Click(object sender, RoutedEventArgs e)
         {
             txtSimilarite.Text = "";
+            if (!backgroundWorker1.IsBusy) backgroundWorker1.RunWorkerAsync();
             ComparerVisages();
             btnReko.IsEnabled = false;
             btnSource.IsEnabled = true;
@@ -304,7 +308,7 @@ namespace ComparerVisages
         private void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // Display the progress percentage.
-            prbComparaison.Value = e.ProgressPercentage * 100;
+            prbComparaison.Value = e.ProgressPercentage;
         }
     }
 }
