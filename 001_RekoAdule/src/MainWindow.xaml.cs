@@ -100,7 +100,8 @@ namespace RekoAdule
             try
             {
                 // This runs after the dialog closes, so the opened file is the one whose path was
-                // just saved for the display step.
+                // just saved for the display step; the previous photo's file is closed first.
+                if (stream != null) stream.Close();
                 stream = dlg.OpenFile();
                 byte[] bytes = new byte[stream.Length];
                 stream.Read(bytes, 0, (int)stream.Length);
@@ -138,10 +139,10 @@ namespace RekoAdule
             if (detectModerationLabelRequest.Image == null)
                 return;
 
-            //-- Affiche l’image et contient le résultat en mode portrait --//
-            BitmapSource source1 = imageAffiche(stream);
             try
             {
+                //-- Affiche l’image et contient le résultat en mode portrait --//
+                BitmapSource source1 = imageAffiche(stream);
                 int i = 0;      // Nombre de contenu détecté
 
                 var detectModerationLabelResponse = rekoClient.DetectModerationLabels(detectModerationLabelRequest);

@@ -149,10 +149,12 @@ namespace ComparerVisages
                 stream.Position = 0;
                 if (source == true)
                 {
+                    if (streamSource != null) streamSource.Close();
                     streamSource = stream;
                 }
                 else
                 {
+                    if (streamCible != null) streamCible.Close();
                     streamCible = stream;
                 }
                 return image;
@@ -181,7 +183,16 @@ namespace ComparerVisages
                 SimilarityThreshold = 75F
             };
 
-            CompareFacesResponse compareFacesResult = rekoClient.CompareFaces(compareFacesRequest);
+            CompareFacesResponse compareFacesResult;
+            try
+            {
+                compareFacesResult = rekoClient.CompareFaces(compareFacesRequest);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
 
             
             //Affichage du cadre
@@ -266,7 +277,15 @@ namespace ComparerVisages
             //Gestion des icones
             imageSourceReko = GetImageFromFile(true);
             if (imageSourceReko == null) return;
-            imgSource.Source = imageAffiche(streamSource, true);
+            try
+            {
+                imgSource.Source = imageAffiche(streamSource, true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             // Buttons force the order source, then target, then compare; btnReko_Click reopens the
             // source button to start a new round.
             btnSource.IsEnabled = false;
@@ -278,7 +297,15 @@ namespace ComparerVisages
             //Gestion des icones
             imageCibleReko = GetImageFromFile(false);
             if (imageCibleReko == null) return;
-            imgCible.Source = imageAffiche(streamCible, false);
+            try
+            {
+                imgCible.Source = imageAffiche(streamCible, false);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             btnCible.IsEnabled = false;
             btnReko.IsEnabled = true;
         }

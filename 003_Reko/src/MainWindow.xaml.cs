@@ -107,9 +107,10 @@ namespace Reko
             Amazon.Rekognition.Model.Image image = new Amazon.Rekognition.Model.Image();
             try
             {
+                if (stream != null) stream.Close();
                 stream = openFileDialog.OpenFile();
                 // The whole file is copied into memory for the request, and the file stream is
-                // kept open for reading the metadata.
+                // kept open for reading the metadata until the next photo is opened.
                 byte[] data = new byte[stream.Length];
                 stream.Read(data, 0, (int)stream.Length);
                 image.Bytes = new MemoryStream(data);
@@ -127,9 +128,6 @@ namespace Reko
         
         public void Visage()
         {
-            // The description text is cleared before each analysis because the loop below only
-            // appends to it.
-            strPolice = "";
             AmazonRekognitionClient rekognitionClient = new AmazonRekognitionClient(AWSCred, AWSreg);
             // récupérer l'image sur le PC
             //Get the image from the local file
@@ -146,7 +144,19 @@ namespace Reko
             }
             // The stream was rewound to 0 after reading the bytes, so the metadata can be read
             // again here; the decoded pixels come from path instead.
-            BitmapSource imageSource = imageAffiche(stream);
+            BitmapSource imageSource;
+            try
+            {
+                imageSource = imageAffiche(stream);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            // The description text is cleared before each analysis because the loop below only
+            // appends to it.
+            strPolice = "";
 
             DrawingVisual drawingVisual = new DrawingVisual();
             RenderTargetBitmap rtbitmap;
