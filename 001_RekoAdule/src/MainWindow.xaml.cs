@@ -12,14 +12,13 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using Image = Amazon.Rekognition.Model.Image;
 using Application = System.Windows.Application;
-using AWSCred = Amazon.Runtime.BasicAWSCredentials;
 
 namespace RekoAdule
 {
     public partial class MainWindow : Window
     {
         RegionEndpoint AWSreg = RegionEndpoint.EUWest1;
-        AWSCred AWSCred = new AWSCred("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY");
+        BasicAWSCredentials AWSCred = new BasicAWSCredentials("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY");
         BitmapSource imageSource;       // Permet l’affichage de l’image à partir du flux
         private Stream stream = null;    // Contient le flux en bytes de l’image pour Rekognition
         private string path = "";        // Contient le chemin complet du fichier à traiter
