@@ -93,7 +93,7 @@ namespace ComparerVisages
             
             // The displayed image is loaded again from the file path rather than from the stream,
             // so the path field must be set before this call.
-            imageSource = new BitmapImage(new Uri(Convert.ToString(path)));
+            imageSource = new BitmapImage(new Uri(path));
             if (orientationjpg != 0)
             {
                 TransformedBitmap tb = new TransformedBitmap();
