@@ -63,15 +63,15 @@ namespace Reko
                         // EXIF tags 6, 3 and 8 map to clockwise turns of 90, 180 and 270 degrees
                         // to make the picture upright; every other value, mirrored ones included,
                         // leaves 0 and the image is drawn as stored.
-                        switch ((ushort)o)
+                        switch ((ExifOrientations)(ushort)o)
                         {
-                            case 6:
+                            case ExifOrientations.RightTop:
                                 orientationjpg = 90;
                                 break;
-                            case 3:
+                            case ExifOrientations.BottomRight:
                                 orientationjpg = 180;
                                 break;
-                            case 8:
+                            case ExifOrientations.LeftBottom:
                                 orientationjpg = 270;
                                 break;
                         }
